@@ -7,7 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-public class TankHealth : NetworkBehaviour
+public partial class TankHealth : NetworkBehaviour
 {
     const float INVINCIBLE_TIME = 5;
 

@@ -1,0 +1,131 @@
+// The host's part of the engine: registers the scene builders, runs the frame loop on simulated
+// time and turns typed lines into taps, drags and touches (see README.md).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Host
+{
+    public const float Dt = 1 / 30f;
+    static readonly HashSet<UIPopup> shownMessages = new HashSet<UIPopup>();
+
+    public static void Main(string[] args)
+    {
+        Setup();
+        if (args.Contains("-server")) {
+            RunServer();
+            return;
+        }
+        SceneManager.LoadScene(MenuScene.Name);
+        Run(2);
+        string line;
+        while (!Application.quitRequested && (line = Console.ReadLine()) != null) {
+            if (line.Trim() == "quit")
+                break;
+            Console.WriteLine(Command(line));
+        }
+        EngineLoop.Quit();
+    }
+
+    public static void Setup()
+    {
+        SceneManager.Register(MenuScene.Name, MenuScene.Build);
+        SceneManager.Register(GameScene.Name, GameScene.Build);
+    }
+
+    static void RunServer()
+    {
+        SceneManager.LoadScene(MenuScene.Name);
+        T1NetworkManager.instance.StartServerSafely();
+        while (!Application.quitRequested)
+            Run(1);
+    }
+
+    /// <summary>Runs frames for the given simulated seconds, printing each new message box.</summary>
+    public static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += Dt) {
+            EngineLoop.Frame(Dt);
+            foreach (var popup in UIPopup.popupList.OfType<MessageBox>().Where(p => !shownMessages.Contains(p)).ToList()) {
+                shownMessages.Add(popup);
+                Console.WriteLine("[message] " + string.Join(" | ", Texts(popup.transform)));
+            }
+        }
+    }
+
+    public static Transform Find(string path)
+    {
+        var ui = GameObject.Find("UI");
+        return ui ? ui.transform.Find(path) : null;
+    }
+
+    static IEnumerable<string> Texts(Transform root)
+    {
+        return root.GetComponentsInChildren<Text>().Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text)).Select(t => t.text);
+    }
+
+    static Vector3 Ground(string xz)
+    {
+        var p = xz.Split(',');
+        var world = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), 0, float.Parse(p[1], CultureInfo.InvariantCulture));
+        return Camera.main.WorldToScreenPoint(world);
+    }
+
+    /// <summary>Carries out one typed line and runs the frames after it; returns what to print.</summary>
+    public static string Command(string line)
+    {
+        var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return "";
+        string result = "ok";
+        switch (words[0]) {
+            case "tap":
+            case "pick": {
+                var target = words.Length > 1 ? Find(words[1]) : null;
+                if (target == null || !target.gameObject.activeInHierarchy)
+                    return "no active " + (words.Length > 1 ? words[1] : "path");
+                var selectable = target.GetComponent<Selectable>();
+                if (selectable != null && !selectable.IsInteractable())
+                    return words[1] + " is not interactable";
+                if (words[0] == "pick" && target.GetComponent<Dropdown>() != null)
+                    target.GetComponent<Dropdown>().value = int.Parse(words[2]);
+                else if (target.GetComponent<Toggle>() != null)
+                    target.GetComponent<Toggle>().isOn = !target.GetComponent<Toggle>().isOn;
+                else if (target.GetComponent<Button>() != null)
+                    target.GetComponent<Button>().onClick.Invoke();
+                else
+                    return words[1] + " takes no tap";
+                break;
+            }
+            case "drag":
+            case "touch": {
+                var points = words.Skip(1).Select(Ground).ToList();
+                if (Camera.main == null || points.Count == 0)
+                    return "nothing to touch";
+                Input.mousePosition = points[0];
+                Input.SetMouseButton(0, true);
+                foreach (var p in points) {
+                    Input.mousePosition = p;
+                    Run(Dt);
+                }
+                Input.SetMouseButton(0, false);
+                break;
+            }
+            case "wait":
+                Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                return "ok";
+            case "show": {
+                var root = words.Length > 1 ? Find(words[1]) : GameObject.Find("UI")?.transform;
+                return root == null ? "no active " + (words.Length > 1 ? words[1] : "UI") : string.Join("\n", Texts(root));
+            }
+            default:
+                return "unknown command " + words[0];
+        }
+        Run(1);
+        return result;
+    }
+}
