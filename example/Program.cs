@@ -57,10 +57,15 @@ public static class Host
         }
     }
 
+    /// <summary>A path under the active UI; among same-named siblings the newest active one (the top message box).</summary>
     public static Transform Find(string path)
     {
         var ui = GameObject.Find("UI");
-        return ui ? ui.transform.Find(path) : null;
+        Transform t = ui ? ui.transform : null;
+        foreach (var name in path.Split('/'))
+            if (t != null)
+                t = t.Cast<Transform>().LastOrDefault(c => c.name == name && c.gameObject.activeSelf) ?? t.Find(name);
+        return t;
     }
 
     static IEnumerable<string> Texts(Transform root)
@@ -115,6 +120,14 @@ public static class Host
                 Input.SetMouseButton(0, false);
                 break;
             }
+            case "back":
+                Input.SetKey(KeyCode.Escape, true);
+                Run(Dt);
+                Input.SetKey(KeyCode.Escape, false);
+                break;
+            case "focus":
+                EngineLoop.SetFocus(words.Length < 2 || words[1] != "off");
+                break;
             case "wait":
                 Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                 return "ok";

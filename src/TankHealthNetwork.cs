@@ -63,25 +63,14 @@ public partial class TankHealth
 
 	static void WriteInts(NetworkWriter writer, int[] value)
 	{
-		if (value == null)
-		{
-			writer.Write((ushort)0);
-			return;
-		}
-		writer.Write((ushort)value.Length);
-		for (int i = 0; i < value.Length; i++)
-		{
-			writer.WritePackedUInt32((uint)value[i]);
-		}
+		writer.Write((ushort)(value == null ? 0 : value.Length));
+		for (int i = 0; value != null && i < value.Length; i++) writer.WritePackedUInt32((uint)value[i]);
 	}
 
 	static int[] ReadInts(NetworkReader reader)
 	{
 		int[] array = new int[reader.ReadUInt16()];
-		for (int i = 0; i < array.Length; i++)
-		{
-			array[i] = (int)reader.ReadPackedUInt32();
-		}
+		for (int i = 0; i < array.Length; i++) array[i] = (int)reader.ReadPackedUInt32();
 		return array;
 	}
 

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.Networking;
 using Newtonsoft.Json;
@@ -7,20 +6,13 @@ using Newtonsoft.Json;
 /// One tank of the match as GameManager lists it: its components, where it spawns, and whether
 /// it may drive and shoot. Respawn and Upgrade run on the server and reach clients by RPC.
 /// </summary>
-[Serializable]
 public class TankManager
 {
-    [HideInInspector]
     public GameObject m_Instance;
-    [HideInInspector]
     public TankSetup m_Setup;
-    [HideInInspector]
     public TankHealth m_Health;
-    [HideInInspector]
     public TankAI m_AI;
-    [HideInInspector]
     public Vector3 m_SpawnPosition;
-    [HideInInspector]
     public Quaternion m_SpawnRotation;
 
     bool resultSent;
