@@ -86,24 +86,26 @@ public static class Host
         var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0)
             return "";
+        // A path runs to the end of the line (names may hold spaces); pick's last word is its value.
+        string path = string.Join(" ", words.Skip(1).Take(words.Length - (words[0] == "pick" ? 2 : 1)));
         string result = "ok";
         switch (words[0]) {
             case "tap":
             case "pick": {
-                var target = words.Length > 1 ? Find(words[1]) : null;
+                var target = path.Length > 0 ? Find(path) : null;
                 if (target == null || !target.gameObject.activeInHierarchy)
-                    return "no active " + (words.Length > 1 ? words[1] : "path");
+                    return "no active " + path;
                 var selectable = target.GetComponent<Selectable>();
                 if (selectable != null && !selectable.IsInteractable())
-                    return words[1] + " is not interactable";
+                    return path + " is not interactable";
                 if (words[0] == "pick" && target.GetComponent<Dropdown>() != null)
-                    target.GetComponent<Dropdown>().value = int.Parse(words[2]);
+                    target.GetComponent<Dropdown>().value = int.Parse(words[words.Length - 1]);
                 else if (target.GetComponent<Toggle>() != null)
                     target.GetComponent<Toggle>().isOn = !target.GetComponent<Toggle>().isOn;
                 else if (target.GetComponent<Button>() != null)
                     target.GetComponent<Button>().onClick.Invoke();
                 else
-                    return words[1] + " takes no tap";
+                    return path + " takes no tap";
                 break;
             }
             case "drag":
@@ -132,8 +134,8 @@ public static class Host
                 Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                 return "ok";
             case "show": {
-                var root = words.Length > 1 ? Find(words[1]) : GameObject.Find("UI")?.transform;
-                return root == null ? "no active " + (words.Length > 1 ? words[1] : "UI") : string.Join("\n", Texts(root));
+                var root = path.Length > 0 ? Find(path) : GameObject.Find("UI")?.transform;
+                return root == null ? "no active " + (path.Length > 0 ? path : "UI") : string.Join("\n", Texts(root));
             }
             default:
                 return "unknown command " + words[0];
