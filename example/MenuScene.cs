@@ -10,14 +10,14 @@ public static class MenuScene
 {
     public const string Name = "Menu";
 
-    static GameObject Node(string name, Transform parent, params Type[] types)
+    internal static GameObject Node(string name, Transform parent, params Type[] types)
     {
         var go = new GameObject(name, types) { layer = 5 };
         go.transform.SetParent(parent, false);
         return go;
     }
 
-    static Text Label(Transform parent, string name, string text)
+    internal static Text Label(Transform parent, string name, string text)
     {
         var label = Node(name, parent, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
         label.text = text;
@@ -35,7 +35,7 @@ public static class MenuScene
     }
 
     // A view from Prefabs/UI under the UI, named as the view; null while the view does not exist.
-    static T View<T>(Transform ui, string name) where T : Component
+    internal static T View<T>(Transform ui, string name) where T : Component
     {
         var prefab = Resources.Load("Prefabs/UI/" + name) as GameObject;
         if (prefab == null)
@@ -43,6 +43,17 @@ public static class MenuScene
         var go = UnityEngine.Object.Instantiate(prefab, ui, false);
         go.name = name;
         return go.GetComponent<T>();
+    }
+
+    // The kept network manager (the dedicated server's only object), built once.
+    public static void Network()
+    {
+        if (NetworkManager.singleton)
+            return;
+        var network = new GameObject("NetworkManager").AddComponent<T1NetworkManager>();
+        network.onlineScene = GameScene.Name;
+        network.offlineScene = Name;
+        network.playerPrefabs = new[] { Resources.Load("Prefabs/Tank") as GameObject };
     }
 
     public static void Build()
@@ -53,12 +64,7 @@ public static class MenuScene
             var app = new GameObject("App", typeof(AudioSource), typeof(App), typeof(IAP), typeof(NativeShare), typeof(App).Assembly.GetType("Notification"));
             app.GetComponent<App>().mixer = new AudioMixer { name = "MainMixer" };
         }
-        if (!NetworkManager.singleton) {
-            var network = new GameObject("NetworkManager").AddComponent<T1NetworkManager>();
-            network.onlineScene = GameScene.Name;
-            network.offlineScene = Name;
-            network.playerPrefabs = new[] { Resources.Load("Prefabs/Tank") as GameObject };
-        }
+        Network();
         // The resource bar's OnEnable reads the user data before App.Start loads it on the first run.
         if (Global.userData == null)
             Global.Initialize();

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,7 +18,12 @@ public static class Host
     {
         Setup();
         if (args.Contains("-server")) {
-            RunServer();
+            StartServer();
+            // Until stopped: one frame per Dt of real time, so the server's timers keep the machine's pace.
+            while (!Application.quitRequested) {
+                EngineLoop.Frame(Dt);
+                Thread.Sleep((int)(Dt * 1000));
+            }
             return;
         }
         SceneManager.LoadScene(MenuScene.Name);
@@ -37,12 +43,13 @@ public static class Host
         SceneManager.Register(GameScene.Name, GameScene.Build);
     }
 
-    static void RunServer()
+    /// <summary>The dedicated server: no UI, only the network manager and the data; its Start reads ./config.json before the port scan.</summary>
+    public static void StartServer()
     {
-        SceneManager.LoadScene(MenuScene.Name);
+        MenuScene.Network();
+        Global.Initialize();
+        EngineLoop.Frame(Dt);
         T1NetworkManager.instance.StartServerSafely();
-        while (!Application.quitRequested)
-            Run(1);
     }
 
     /// <summary>Runs frames for the given simulated seconds, printing each new message box.</summary>
@@ -78,6 +85,12 @@ public static class Host
         var p = xz.Split(',');
         var world = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), 0, float.Parse(p[1], CultureInfo.InvariantCulture));
         return Camera.main.WorldToScreenPoint(world);
+    }
+
+    static string Tank(GameObject go)
+    {
+        var s = go ? go.GetComponent<TankSetup>() : null;
+        return s ? (s.m_PlayerName + " " + s.desc.name).Trim() : "-";
     }
 
     /// <summary>Carries out one typed line and runs the frames after it; returns what to print.</summary>
@@ -122,6 +135,11 @@ public static class Host
                 Input.SetMouseButton(0, false);
                 break;
             }
+            case "tanks": // the tanks (* the player's), the items and the camera
+                return string.Join("\n", GameManager.m_Tanks.Where(m => m.m_Instance).Select(m => string.Format("{0}{1} at {2} hp {3:0} exp {4} score {5} target {6}",
+                    m.m_Setup.isLocalPlayer ? "* " : "", Tank(m.m_Instance), m.m_Instance.transform.position, m.m_Health.m_CurrentHealth,
+                    m.m_Instance.GetComponent<TankExp>().Exp, m.m_Health.m_nScore, Tank(m.m_AI.GetTarget())))
+                    .Concat(UnityEngine.Object.FindObjectsOfType<Item>().Select(i => "item at " + i.transform.position)).Append("camera at " + Camera.main?.transform.position));
             case "back":
                 Input.SetKey(KeyCode.Escape, true);
                 Run(Dt);

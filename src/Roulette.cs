@@ -10,6 +10,7 @@ public class Roulette : MonoBehaviour
 
     public void DoSpin(float angle)
     {
+        Debug.Log("[roulette] spins to " + angle);
         StartCoroutine(Util.DoFade(spinTime, t =>
         {
             float eased = 1 - (1 - t) * (1 - t);

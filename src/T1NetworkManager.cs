@@ -144,7 +144,7 @@ public class T1NetworkManager : NetworkManager
                 break;
             }
             yield return new WaitForSeconds(0.1f);
-            if (port > MAX_PORT)
+            if (port > MAX_PORT && NetworkServer.active == false)
             {
                 Application.Quit();
             }

@@ -12,6 +12,9 @@ namespace UnityEngine
         string pending;
         float left;
 
+        // Enabling enters the default state: its clip is the one mapped to "enable".
+        void OnEnable() { SetTrigger("enable"); }
+
         public void SetTrigger(string name)
         {
             string msgs = null;
