@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI Selectable, Button, Toggle, Slider, Dropdown, ScrollRect: values and events, no input.
+// Stand-in for UnityEngine.UI Selectable, Button, Toggle, Slider, Dropdown, ScrollRect: values and events; only ScrollRect reads input.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -100,9 +100,26 @@ namespace UnityEngine.UI
         void Start() { RefreshShownValue(); }
     }
 
+    // Follows a held pointer's movement along its axes; no inertia.
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
         public Vector2 velocity;
+        public bool horizontal = true, vertical = true;
+        Vector3 last; bool held;
+
+        void Update()
+        {
+            bool down = Input.GetMouseButton(0);
+            velocity = new Vector2(0, 0);
+            if (down && held && content != null)
+            {
+                var d = Input.mousePosition - last;
+                var p = content.anchoredPosition;
+                velocity = new Vector2(horizontal ? d.x : 0, vertical ? d.y : 0) * (1 / Time.deltaTime);
+                content.anchoredPosition = p + velocity * Time.deltaTime;
+            }
+            held = down; last = Input.mousePosition;
+        }
     }
 }
