@@ -31,7 +31,7 @@ public class ServerTests : Harness
     }
 
     [Fact]
-    public void DedicatedServerTakesTheFirstFreePortUpToMaxPortWithoutUIAndLogsPlayers()
+    public void DedicatedServerTakesTheFirstFreePortUpToMaxPortWithoutUILogsPlayersAndRunsBots()
     {
         var held = Enumerable.Range(7778, 99).Select(Hold).ToList();
         try {
@@ -44,6 +44,7 @@ public class ServerTests : Harness
             Assert.Equal(GameScene.Name, SceneManager.GetActiveScene().name);
             Assert.Null(GameObject.Find("MenuPanel"));
             Assert.False(App.instance);
+            Assert.Contains(GameManager.m_Tanks, t => t.m_Health.m_CurrentHealth < t.m_Setup.desc.HP || t.m_Health.m_nScore > 0);
         } finally {
             held.ForEach(u => u?.Dispose());
         }
