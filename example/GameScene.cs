@@ -22,7 +22,8 @@ public static class GameScene
         foreach (int tier in new[] { 1, 2, 3 })
             ai.AISpawnIds.Add(new AISpawner.AI_SPAWN_SET { tier = tier, count = 1, tanks = new List<TankManager>() });
         ai.NPCSpawnIds = new List<AISpawner.NPC_SPAWN_SET> { new AISpawner.NPC_SPAWN_SET { id = 1000, count = 3, tanks = new List<TankManager>() } };
-        for (int id = 1; id <= 4; id++)
+        // The spawners hold items 5-8, which no kill drops, so they stay until picked up.
+        for (int id = 5; id <= 8; id++)
             new GameObject("ItemSpawner" + id, typeof(NetworkIdentity), typeof(ItemSpawner)).GetComponent<ItemSpawner>().itemId = id;
 
         var ui = MenuScene.Node("UI", null, typeof(RectTransform)).transform;

@@ -19,5 +19,7 @@ public abstract class Harness : IDisposable
     public void Dispose()
     {
         EngineLoop.Reset();
+        if (Directory.Exists(Application.persistentDataPath))
+            Directory.Delete(Application.persistentDataPath, true);
     }
 }
