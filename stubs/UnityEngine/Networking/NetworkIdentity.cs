@@ -6,8 +6,8 @@ namespace UnityEngine.Networking
 {
     public sealed class NetworkIdentity : MonoBehaviour
     {
-        internal static readonly List<NetworkIdentity> live = new List<NetworkIdentity>();
-        [NonSerialized] internal NetworkInstanceId id;
+        internal static new readonly List<NetworkIdentity> live = new List<NetworkIdentity>();
+        [NonSerialized] internal new NetworkInstanceId id;
         [NonSerialized] internal NetworkConnection owner;
         [NonSerialized] internal bool clientStarted, local;
         internal NetworkHash128 asset;
