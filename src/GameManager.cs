@@ -104,6 +104,30 @@ public class GameManager : NetworkBehaviour
         return null;
     }
 
+    /// <summary>
+    /// The live tank that accepts is true for, nearest to pos on the ground within range; null
+    /// when there is none.
+    /// </summary>
+    public static GameObject NearestTank(Vector3 pos, float range, System.Predicate<TankManager> accepts)
+    {
+        GameObject best = null;
+        foreach (TankManager t in m_Tanks)
+        {
+            if (!t.m_Instance || !t.m_Health.IsAlive || !accepts(t))
+            {
+                continue;
+            }
+            Vector3 diff = t.m_Instance.transform.position - pos;
+            diff.y = 0;
+            if (diff.magnitude <= range)
+            {
+                range = diff.magnitude;
+                best = t.m_Instance;
+            }
+        }
+        return best;
+    }
+
     public static Vector3 RandomPoint(Vector3 center, float range)
     {
         return center + new Vector3(Random.Range(-range, range), 0, Random.Range(-range, range));
@@ -323,11 +347,7 @@ public class GameManager : NetworkBehaviour
 			return;
 		}
 
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)(((ushort)2)));
-		networkWriter.WritePackedUInt32((uint)kRpcRpcEffect);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = TankHealth.StartMessage(2, kRpcRpcEffect, this);
 		networkWriter.Write(name);
 		networkWriter.Write(pos);
 		SendRPCInternal(networkWriter, 0, "RpcEffect");
@@ -341,11 +361,7 @@ public class GameManager : NetworkBehaviour
 			return;
 		}
 
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)(((ushort)2)));
-		networkWriter.WritePackedUInt32((uint)kRpcRpcUpdateLeaderBoardUI);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = TankHealth.StartMessage(2, kRpcRpcUpdateLeaderBoardUI, this);
 		SendRPCInternal(networkWriter, 0, "RpcUpdateLeaderBoardUI");
 	}
 

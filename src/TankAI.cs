@@ -99,22 +99,7 @@ public class TankAI : MonoBehaviour
             return null;
         }
 
-        GameObject best = null;
-        float bestDistance = desc.sight;
-        foreach (TankManager t in GameManager.m_Tanks)
-        {
-            if (!t.m_Instance || !t.m_Health.IsAlive || !IsEnemy(t.m_Setup))
-            {
-                continue;
-            }
-            float distance = Flat(t.m_Instance.transform.position - transform.position).magnitude;
-            if (distance <= bestDistance)
-            {
-                bestDistance = distance;
-                best = t.m_Instance;
-            }
-        }
-        return best;
+        return GameManager.NearestTank(transform.position, desc.sight, t => IsEnemy(t.m_Setup));
     }
 
     bool IsEnemy(TankSetup other)

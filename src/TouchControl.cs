@@ -95,22 +95,7 @@ public class TouchControl
 
     void Pick(GameObject me, Vector3 ground)
     {
-        GameObject best = null;
-        float bestDistance = PICK_RANGE;
-        foreach (TankManager t in GameManager.m_Tanks)
-        {
-            if (!t.m_Instance || t.m_Instance == me || !t.m_Health.IsAlive)
-            {
-                continue;
-            }
-            Vector3 diff = t.m_Instance.transform.position - ground;
-            diff.y = 0;
-            if (diff.magnitude < bestDistance)
-            {
-                bestDistance = diff.magnitude;
-                best = t.m_Instance;
-            }
-        }
+        GameObject best = GameManager.NearestTank(ground, PICK_RANGE, t => t.m_Instance != me);
         if (best)
         {
             me.GetComponent<TankAI>().SetTarget(best);
