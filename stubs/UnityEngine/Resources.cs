@@ -55,7 +55,7 @@ namespace UnityEngine
 			foreach (JObject c in j["components"] ?? new JArray())
 			{
 				var ty = TypeOf((string)c["type"]);
-				if (ty == null) { Debug.LogWarning("Prefab view " + go.name + ": unknown component " + c["type"]); continue; }
+				if (ty == null || !typeof(Component).IsAssignableFrom(ty)) { Debug.LogWarning("Prefab view " + go.name + ": unknown component " + c["type"]); continue; }
 				sets.Add((go.GetComponent(ty) ?? go.AddComponent(ty), c));
 			}
 			t = go.transform;
@@ -66,13 +66,15 @@ namespace UnityEngine
 			return go;
 		}
 
-		static Type TypeOf(string n)
+		// A type by full name, or a component or GameObject by short name, in any loaded assembly
+		// (also the views' persistent UnityEvent calls).
+		internal static Type TypeOf(string n)
 		{
 			if (!types.TryGetValue(n, out var t))
 			{
 				try { AppDomain.CurrentDomain.Load("Assembly-CSharp"); } catch { }
 				types[n] = t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null); } })
-					.FirstOrDefault(x => (x.Name == n || x.FullName == n) && typeof(Component).IsAssignableFrom(x));
+					.FirstOrDefault(x => x.FullName == n || x.Name == n && (typeof(Component).IsAssignableFrom(x) || x == typeof(GameObject)));
 			}
 			return t;
 		}

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Events: UnityEvent with runtime listeners and persistent "Type.Method(arg)" calls.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +15,6 @@ namespace UnityEngine.Events
         public Component owner;
         string[] persistent = new string[0];
         [NonSerialized] protected Delegate calls;
-        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
         public void AddPersistent(string spec) { persistent = persistent.Append(spec).ToArray(); }
         public void RemoveAllListeners() { calls = null; }
@@ -34,7 +32,7 @@ namespace UnityEngine.Events
         {
             int p = spec.IndexOf('('), dot = (p < 0 ? spec : spec.Substring(0, p)).LastIndexOf('.');
             string arg = p < 0 ? null : spec.Substring(p + 1).TrimEnd(')', ' ').Trim().Trim('"', '\'');
-            Type type = FindType(spec.Substring(0, dot).Trim());
+            Type type = Resources.TypeOf(spec.Substring(0, dot).Trim());
             string name = (p < 0 ? spec.Substring(dot + 1) : spec.Substring(dot + 1, p - dot - 1)).Trim();
             var methods = type == null ? new MethodInfo[0] : type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(m => m.Name == name).ToArray();
             int want = arg != null || dynamic ? 1 : 0;
@@ -68,17 +66,6 @@ namespace UnityEngine.Events
             return to.IsEnum ? Enum.Parse(to, v.ToString()) : System.Convert.ChangeType(v, to, CultureInfo.InvariantCulture);
         }
 
-        static Type FindType(string name)
-        {
-            if (types.TryGetValue(name, out Type found)) return found;
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies()) {
-                Type[] all;
-                try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
-                found = all.FirstOrDefault(t => t.FullName == name || t.Name == name && (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject)));
-                if (found != null) return types[name] = found;
-            }
-            return null;
-        }
     }
 
     [Serializable]
