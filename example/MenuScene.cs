@@ -34,13 +34,10 @@ public static class MenuScene
         return button;
     }
 
-    // A view from Prefabs/UI under the UI, named as the view; null while the view does not exist.
+    // A view from Prefabs/UI under the UI, named as the view.
     internal static T View<T>(Transform ui, string name) where T : Component
     {
-        var prefab = Resources.Load("Prefabs/UI/" + name) as GameObject;
-        if (prefab == null)
-            return null;
-        var go = UnityEngine.Object.Instantiate(prefab, ui, false);
+        var go = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/" + name) as GameObject, ui, false);
         go.name = name;
         return go.GetComponent<T>();
     }
@@ -60,6 +57,7 @@ public static class MenuScene
     {
         new GameObject("Main Camera", typeof(Camera));
         // App and the network manager are kept across scenes: built on the first load only.
+        // Notification is not public in the game's assembly, so it is added by name.
         if (!App.instance) {
             var app = new GameObject("App", typeof(AudioSource), typeof(App), typeof(IAP), typeof(NativeShare), typeof(App).Assembly.GetType("Notification"));
             app.GetComponent<App>().mixer = new AudioMixer { name = "MainMixer" };
@@ -103,7 +101,7 @@ public static class MenuScene
         bar.gameObject.AddComponent<UIResourceBar>();
         Label(ui, "VersionLabel", "").gameObject.AddComponent<VersionLabel>();
 
-        menu.popupConnecting = View<Transform>(ui, "PopupConnecting")?.gameObject;
+        menu.popupConnecting = View<Transform>(ui, "PopupConnecting").gameObject;
         menu.popupSettings = View<PopupSettings>(ui, "PopupSettings");
         menu.popupAchievement = View<PopupAchievement>(ui, "PopupAchievement");
         menu.popupInventory = View<PopupInventory>(ui, "PopupInventory");
