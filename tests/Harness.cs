@@ -16,6 +16,16 @@ public abstract class Harness : IDisposable
         Host.Setup();
     }
 
+    /// <summary>What run prints to the console.</summary>
+    protected static string Output(Action run)
+    {
+        var console = Console.Out;
+        var w = new StringWriter();
+        Console.SetOut(w);
+        try { run(); } finally { Console.SetOut(console); }
+        return w.ToString();
+    }
+
     public void Dispose()
     {
         EngineLoop.Reset();

@@ -49,13 +49,10 @@ public class LobbyTests : Harness
     // Runs frames, or one typed line (a bare path is a tap), keeping the console in log.
     void Run(float seconds, string line = null)
     {
-        var console = Console.Out;
-        var w = new StringWriter();
-        Console.SetOut(w);
-        try {
+        log += Output(() => {
             if (line == null) Host.Run(seconds);
             else Assert.Equal("ok", Host.Command(line.Contains('/') && !line.Contains(' ') ? "tap " + line : line));
-        } finally { Console.SetOut(console); log += w; }
+        });
     }
 
     void Tap(string line) => Run(0, line);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -40,7 +39,6 @@ public class MatchTests : Harness
     static int Count(string id) => Global.userData.achievements.GetValueOrDefault(id);
     static void Kill(TankManager victim, TankManager killer) => victim.m_Health.Damage(killer.m_Instance, 1e5f);
     static void Until(Func<bool> done) { for (float t = 0; t < 20 && !done(); t += Host.Dt) Host.Run(Host.Dt); }
-    static string Output(Action run) { var o = Console.Out; var w = new StringWriter(); Console.SetOut(w); try { run(); } finally { Console.SetOut(o); } return w.ToString(); }
 
     // Kills the player's tank after its invincibility, runs to the popup: (continue, start4, countdown) shown.
     static (bool, bool, bool) Die(TankManager me)

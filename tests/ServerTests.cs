@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using UnityEngine;
@@ -12,15 +11,6 @@ public class ServerTests : Harness
     static UdpClient Hold(int port)
     {
         try { return new UdpClient(port); } catch (SocketException) { return null; }
-    }
-
-    static string Output(Action run)
-    {
-        var old = Console.Out;
-        var w = new StringWriter();
-        Console.SetOut(w);
-        try { run(); } finally { Console.SetOut(old); }
-        return w.ToString();
     }
 
     static UIMainMenu Menu()
