@@ -83,7 +83,7 @@ public static class MenuScene
         Btn(panel, "SettingsButton", "Settings", menu.OnClickSettings);
         Btn(panel, "CafeButton", "Cafe", menu.OnClickCafe);
         Btn(panel, "FacebookButton", "Facebook", menu.OnClickFacebook);
-        Btn(panel, "RemoveAdsButton", "Remove ads", null);
+        Btn(panel, "RemoveAdsButton", "Remove ads", IAP.PurchaseRemoveAd);
         var shot = Btn(panel, "ScreenshotButton", "Screenshot", null);
         shot.onClick.AddListener(shot.gameObject.AddComponent<CaptureButton>().CaptureScreenShot);
 

@@ -42,6 +42,9 @@ public class App : MonoBehaviour {
                 AchievementManager.Sync();
 
                 UICommon.BroadcastMessage("OnLoginSuccess");
+#if UNITY_IOS
+                _GameCenterSetup(gameCenterLoginCallback);
+#else
                 // The backend login runs only after a successful sign-in and a successful server
                 // auth code request.
                 PlayGamesPlatform.Instance.GetServerAuthCode((authStatus, code) => {
@@ -52,6 +55,7 @@ public class App : MonoBehaviour {
                             code);
                     }
                 });
+#endif
             }
 
         }); 
@@ -104,8 +108,8 @@ public class App : MonoBehaviour {
     void CheckAttendance() {
         var lastTime = Util.DateTimeFromUnixTime(Global.userData.lastAttendance);
 
-        // Only the local day-of-month is compared with the stored attendance time.
-        if (DateTime.Now.Day != lastTime.Day) {
+        // A new local calendar date since the stored attendance time counts as a new visit.
+        if (DateTime.Now.Date != lastTime.Date) {
             Global.userData.lastAttendance = Util.UnixTimeNow();
 
             var id_attendance = "achievement_attendance_i";

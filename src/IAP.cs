@@ -20,13 +20,20 @@ public class IAP : MonoBehaviour
 
     public static void RestorePurchases()
     {
-        Store.RestorePurchases(success =>
+        Store.RestorePurchases(success => OnRemoveAdPaid(success && Store.HasReceipt(REMOVE_ADS)));
+    }
+
+    public static void PurchaseRemoveAd()
+    {
+        Store.Purchase(REMOVE_ADS, OnRemoveAdPaid);
+    }
+
+    static void OnRemoveAdPaid(bool paid)
+    {
+        if (paid)
         {
-            if (success && Store.HasReceipt(REMOVE_ADS))
-            {
-                purchasedRemoveAd = true;
-                UICommon.BroadcastMessage("OnInitializedIAP");
-            }
-        });
+            purchasedRemoveAd = true;
+            UICommon.BroadcastMessage("OnInitializedIAP");
+        }
     }
 }

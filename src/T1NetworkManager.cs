@@ -122,8 +122,8 @@ public class T1NetworkManager : NetworkManager
 
     /// <summary>
     /// Tries consecutive ports, starting at the configured one, every 0.1 s until the server is
-    /// active. Once the port passes MAX_PORT (7877) the application quits, so at most 100 ports are
-    /// tried from the default.
+    /// active. Once the port passes MAX_PORT (7877) with no server active the application quits, so
+    /// at most 100 ports are tried from the default.
     /// </summary>
     IEnumerator StartServerCoroutine()
     {

@@ -177,6 +177,7 @@ public class UIMainMenu : MonoBehaviour {
                     if(version > GameSetting.PROTOCOL_VERSION)
                     {
                         UICommon.ShowMessage("There is new update", ()=>OpenMarketUrl());
+                        break;
                     }
                 }
             }

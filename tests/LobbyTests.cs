@@ -77,17 +77,18 @@ public class LobbyTests : Harness
     }
 
     [Theory]
-    [InlineData(2, 0, 0, "Attendance I", 1, 1)]
-    [InlineData(2, 3, 0, "Attendance II", 3, 1)]
-    [InlineData(2, 3, 7, null, 3, 7)]
-    [InlineData(0, 0, 0, null, 0, 0)]
-    public void AttendanceCountsOnANewDayAndAnnouncesTheTierInProgress(int daysAgo, int i, int ii, string notified, int iAfter, int iiAfter)
+    [InlineData(0, 2, 0, 0, "Attendance I", 1, 1)]
+    [InlineData(0, 2, 3, 0, "Attendance II", 3, 1)]
+    [InlineData(0, 2, 3, 7, null, 3, 7)]
+    [InlineData(1, 0, 0, 0, "Attendance I", 1, 1)]
+    [InlineData(0, 0, 0, 0, null, 0, 0)]
+    public void AttendanceCountsOnANewDayAndAnnouncesTheTierInProgress(int monthsAgo, int daysAgo, int i, int ii, string notified, int iAfter, int iiAfter)
     {
-        int last = Util.UnixTimeNow() - daysAgo * 86400;
+        int last = (int)DateTimeOffset.Now.AddMonths(-monthsAgo).AddDays(-daysAgo).ToUnixTimeSeconds();
         Boot(u => { u.lastAttendance = last; u.achievements[Att] = i; u.achievements[Att2] = ii; });
         Assert.Equal(notified == null ? new string[0] : new[] { notified }, Messages.Select(m => m.Split('\n')[0]));
         Assert.Equal((iAfter, iiAfter), (Saved.achievements[Att], Saved.achievements[Att2]));
-        Assert.Equal(daysAgo == 0, Global.userData.lastAttendance == last);
+        Assert.Equal(monthsAgo + daysAgo == 0, Global.userData.lastAttendance == last);
     }
 
     [Fact]
@@ -116,6 +117,19 @@ public class LobbyTests : Harness
         Tap("PopupSettings/Restore");
         Assert.False(On("MenuPanel/RemoveAdsButton"));
         Boot();
+        Assert.False(On("MenuPanel/RemoveAdsButton"));
+        Assert.DoesNotContain("[ad] banner loaded", log);
+    }
+
+    [Fact]
+    public void RemoveAdsButtonBuysOnAPaidAnswerOnlyAndThenSkipsTheAds()
+    {
+        Boot();
+        Tap("MenuPanel/RemoveAdsButton");
+        Assert.True(On("MenuPanel/RemoveAdsButton"));
+        Store.RecordPurchaseForTest("remove_ads");
+        log = "";
+        Tap("MenuPanel/RemoveAdsButton");
         Assert.False(On("MenuPanel/RemoveAdsButton"));
         Assert.DoesNotContain("[ad] banner loaded", log);
     }
@@ -162,9 +176,9 @@ public class LobbyTests : Harness
     }
 
     [Fact]
-    public void OnlyNewerServerKeysAskForTheUpdate()
+    public void OnlyNewerServerKeysAskForTheUpdateOnce()
     {
-        Cfg["servers"] = new JArray("t1_34_127.0.0.1_7778_EU", "t1_32_127.0.0.1_7778_US");
+        Cfg["servers"] = new JArray("t1_34_127.0.0.1_7778_EU", "t1_35_127.0.0.1_7778_AP", "t1_32_127.0.0.1_7778_US");
         Boot(u => u.lastAttendance = Util.UnixTimeNow());
         Assert.Equal(new[] { "There is new update" }, Messages);
         Tap("MessageBox/OK");

@@ -1,4 +1,4 @@
-// Stand-in for the UnityEngine.Purchasing store: initializes at once, nothing is paid unless a test records it, restores nothing.
+// Stand-in for the UnityEngine.Purchasing store: initializes at once, nothing is paid unless a test records it, a purchase answers unpaid, restores nothing.
 using System;
 using System.Collections.Generic;
 
@@ -11,5 +11,10 @@ namespace UnityEngine.Purchasing
         public static bool HasReceipt(string productId) => Receipts.Contains(productId);
         public static void RecordPurchaseForTest(string productId) { Receipts.Add(productId); }
         public static void RestorePurchases(Action<bool> callback) { callback?.Invoke(true); }
+        public static void Purchase(string productId, Action<bool> callback)
+        {
+            Debug.Log("[store] purchase " + productId + (HasReceipt(productId) ? ": paid" : ": unpaid"));
+            callback?.Invoke(HasReceipt(productId));
+        }
     }
 }
