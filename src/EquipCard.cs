@@ -57,6 +57,8 @@ public class EquipCard : MonoBehaviour {
 
     private string GetDescriptionString(int equipId) {
         Equipment equip = Global.desc.getEquipment(equipId);
+        if (equip == null)
+            return string.Empty;
         string descFormat = Global.desc.getStrings("equipdesc." + equip.type).text;
         switch (equip.type)
         {

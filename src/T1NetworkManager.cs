@@ -316,6 +316,7 @@ public class T1NetworkManager : NetworkManager
         }
 
         var response = JsonConvert.DeserializeObject<WebResponseType>(www.text);
+        www.Dispose();
 
         if(response != null)
         {

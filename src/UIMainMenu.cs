@@ -102,7 +102,7 @@ public class UIMainMenu : MonoBehaviour {
             if (serverList != null) {
                 // Keys are split on '_' as t1_version_ip_port_zone; token 2 is the address and
                 // token 4 the zone.
-                string[] zoneKeys = serverList.Where(c => c.StartsWith("t1_" + GameSetting.PROTOCOL_VERSION)).ToArray();
+                string[] zoneKeys = serverList.Where(c => c.StartsWith("t1_" + GameSetting.PROTOCOL_VERSION + "_")).ToArray();
                 foreach (string zoneKey in zoneKeys) {
                     string[] tokens = zoneKey.Split('_');
                     StartCoroutine(CheckPing(tokens[2], tokens[4]));
@@ -165,9 +165,13 @@ public class UIMainMenu : MonoBehaviour {
 
         // A failed or unparsable response leaves serverList null, and the else branch retries
         // every five seconds.
-        serverList = JsonConvert.DeserializeObject<List<string>>(data);
+        try {
+            serverList = JsonConvert.DeserializeObject<List<string>>(data);
+        } catch (JsonException) {
+            serverList = null;
+        }
         if(serverList != null) {
-            string[] zoneKeys = serverList.Where(c => c.StartsWith("t1_" + GameSetting.PROTOCOL_VERSION)).ToArray();
+            string[] zoneKeys = serverList.Where(c => c.StartsWith("t1_" + GameSetting.PROTOCOL_VERSION + "_")).ToArray();
             // No key matches this protocol version, so any newer version on the server means the
             // client is out of date.
             if(zoneKeys.Length == 0) {
@@ -290,7 +294,7 @@ public class UIMainMenu : MonoBehaviour {
         if(serverList != null) {
             string zoneString = GetZoneString();
             // EndsWith matches the zone token at the end of the key, for example "...EU".
-            string[] zoneKeys = serverList.Where(c => c.StartsWith("t1_" + GameSetting.PROTOCOL_VERSION) && c.EndsWith(zoneString)).ToArray();
+            string[] zoneKeys = serverList.Where(c => c.StartsWith("t1_" + GameSetting.PROTOCOL_VERSION + "_") && c.EndsWith(zoneString)).ToArray();
             if(zoneKeys.Length > 0) {
                 // Reseeding from the clock's milliseconds spreads clients across the servers of a
                 // zone.

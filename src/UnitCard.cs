@@ -45,6 +45,7 @@ public class UnitCard : MonoBehaviour {
 	}
 
     bool highlighted;
+    float scaleVelocity;
     const float HIGHTLIGHT_SCALE = 2.4f;
 	public void SetHighlighted(bool highlighted) {
         this.highlighted = highlighted;
@@ -54,17 +55,16 @@ public class UnitCard : MonoBehaviour {
     public void Update () {
 
         float scale = 1.0f;
-        if (highlighted && !lockObject.activeSelf)
+        if (highlighted && (lockObject == null || !lockObject.activeSelf))
             scale = HIGHTLIGHT_SCALE;
 
         float smoothTime = 0.1f;
         // A fixed step instead of Time.deltaTime makes the easing speed depend on frame rate.
         float deltaTime = 0.05f;
         float currentScale = targetImage.GetComponent<RectTransform>().localScale.x;
-        float newScale = Mathf.SmoothDamp(currentScale, scale, ref smoothTime, deltaTime);
-        // Once the change is under 0.01 no more updates are made, so the scale settles just short
-        // of the target.
-        if (System.Math.Abs(currentScale - newScale) < 0.01f)
+        float newScale = Mathf.SmoothDamp(currentScale, scale, ref scaleVelocity, smoothTime, Mathf.Infinity, deltaTime);
+        // Once the scale is within 0.01 of the target no more updates are made.
+        if (System.Math.Abs(currentScale - scale) < 0.01f)
             return;
 
         targetImage.GetComponent<RectTransform>().localScale = new Vector3(newScale, newScale, 1);
@@ -296,6 +296,7 @@ public class UnitCard : MonoBehaviour {
                         progressObject.SetActive(false);
                     }
                     else {
+                        progressObject.SetActive(true);
                         progressObject.GetComponent<Slider>().value = progress;
                         // P0 shows the progress as a whole percentage, so 0.456 shows as "46 %" or
                         // similar, depending on culture.

@@ -54,6 +54,7 @@ public class GarageTests : Harness
             Host.Run(1);
             Assert.Equal(id, PopupSelect.selectedUnitId);
             Assert.InRange(content.anchoredPosition.x + PopupSelect.selectedUnit.GetComponent<RectTransform>().anchoredPosition.x, 959, 961);
+            Assert.True(PopupSelect.selectedUnit.GetComponent<UnitCard>().isHightlightComplete());
         }
         Do("tap " + Pick + "T-26");
         Assert.Equal("T-26", T(Det + "Name"));

@@ -170,6 +170,9 @@ public class LobbyTests : Harness
         Run(2.5f);
         Assert.Equal("AUTO (EU) 20 ms", Text(Zone));
         Assert.False(Usable("MenuPanel/OnlineButton"));
+        Cfg["servers"] = new JRaw("<html>502 Bad Gateway</html>");
+        Run(5);
+        Assert.False(Usable("MenuPanel/OnlineButton"));
         Cfg["servers"] = servers;
         Run(1.5f);
         Assert.True(Usable("MenuPanel/OnlineButton"));

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         public string text { get; private set; }
         public string error { get; private set; }
@@ -36,6 +36,9 @@ namespace UnityEngine
             }
             isDone = true;
         }
+
+        // An answer made in process holds nothing to release.
+        public void Dispose() { }
 
         static string Decode(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
     }
