@@ -243,7 +243,7 @@ public partial class TankHealth : NetworkBehaviour
     {
         if (T1NetworkManager.t1logined)
         {
-            T1NetworkManager.PostCommand("/user/result.php", new hh<string>(resultInfo), null);
+            T1NetworkManager.PostCommand("/user/result.php", new ResultForm<string>(resultInfo), null);
         }
     }
 

@@ -392,6 +392,6 @@ public class UIMainMenu : MonoBehaviour {
     }
     
     public void OnClickRanking() {
-        T1NetworkManager.PostCommand("/ranking.php", new hr<bool>(true), null);
+        T1NetworkManager.PostCommand("/ranking.php", new RequestForm<bool>(true), null);
     }
 }

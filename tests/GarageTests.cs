@@ -30,7 +30,7 @@ public class GarageTests : Harness
         Host.Run(2);
         if (F("MessageBox")) Do("tap MessageBox/OK");
         if (draws == 0) return;
-        Post("/user/result.php", new hh<string>("{\"score\":10000}"));
+        Post("/user/result.php", new ResultForm<string>("{\"score\":10000}"));
         for (int i = 0; i < draws; i++) Post("/user/gacha.php", new { currency_type = "GOLD", count = 10 });
         foreach (var p in Object.FindObjectsOfType<PopupResponseEquip>()) Object.Destroy(p.gameObject);
     }

@@ -1,11 +1,11 @@
 /// <summary>
 /// A single form field named req, posted through PostCommand, which reads public properties.
 /// </summary>
-public class hr<T>
+public class RequestForm<T>
 {
     public T req { get; private set; }
 
-    public hr(T req)
+    public RequestForm(T req)
     {
         this.req = req;
     }

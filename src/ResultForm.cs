@@ -1,11 +1,11 @@
 /// <summary>
 /// A single form field named result, posted through PostCommand, which reads public properties.
 /// </summary>
-public class hh<T>
+public class ResultForm<T>
 {
     public T result { get; private set; }
 
-    public hh(T result)
+    public ResultForm(T result)
     {
         this.result = result;
     }
