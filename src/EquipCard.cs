@@ -77,7 +77,7 @@ public class EquipCard : MonoBehaviour {
     public void OnClick () {
         GameObject prefab = Resources.Load("Prefabs/UI/EquipDetail") as GameObject;
         GameObject UI = GameObject.Find("UI");
-        GameObject go3 = GameObject.Instantiate(prefab, UI.transform, false) as GameObject;
+        GameObject go3 = GameObject.Instantiate(prefab, UI.transform, false);
         PopupEquipDetail popup = go3.GetComponent<PopupEquipDetail>();
         popup.SetupUpgradeStyle(equipmentId, seq);
     }

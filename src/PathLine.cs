@@ -16,7 +16,7 @@ public class PathLine
     public PathLine()
     {
         // Width scales with screen DPI, e.g. 160 dpi gives 20 * 160 * 0.01 = 32.
-        float lineWidth = (float)20 * Screen.dpi * 0.01f;
+        float lineWidth = 20 * Screen.dpi * 0.01f;
         line = new VectorLine("PathLine", linePoints, lineWidth, LineType.Continuous, Joins.None);
         line.SetColor(ColorDefault);
         line.active = false;

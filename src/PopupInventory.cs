@@ -38,7 +38,7 @@ public class PopupInventory : UIPopup
     void Refresh()
     {
         Clear();
-        GameObject prefab = (GameObject)(Resources.Load("Prefabs/UI/EquipCard") as GameObject);
+        GameObject prefab = Resources.Load("Prefabs/UI/EquipCard") as GameObject;
         RectTransform prefabRect = prefab.GetComponent<RectTransform>();
         Vector2 spacing = prefabRect.sizeDelta;
 
@@ -53,7 +53,7 @@ public class PopupInventory : UIPopup
         int i = 0;
         foreach (RESPONSE_EQUIPMENT e in inventoried)
         {
-            GameObject newCard = GameObject.Instantiate(prefab) as GameObject;
+            GameObject newCard = GameObject.Instantiate(prefab);
             EquipCard equipCard = newCard.GetComponent<EquipCard>();
 
             equipCard.Setup(e.eid, e.seq);

@@ -40,7 +40,7 @@ public class PopupRanking : UIPopup
     void Refresh()
     {
         Clear();
-        GameObject prefab = (GameObject)(Resources.Load("Prefabs/UI/RankingItem") as GameObject);
+        GameObject prefab = Resources.Load("Prefabs/UI/RankingItem") as GameObject;
         RectTransform prefabRect = prefab.GetComponent<RectTransform>();
 
         if (Global.userData == null) return;
@@ -54,7 +54,7 @@ public class PopupRanking : UIPopup
         // 90, 90, 80 give ranks 1, 1, 3.
         foreach (RANKING_ITEM rItem in ranking)
         {
-            GameObject newCard = GameObject.Instantiate(prefab) as GameObject;
+            GameObject newCard = GameObject.Instantiate(prefab);
 
             UIRankingItem rItemComponent = newCard.GetComponent<UIRankingItem>();
 

@@ -79,7 +79,7 @@ public class PopupSelect : MonoBehaviour
             // A unit with parent_id -1 is skipped while it is locked.
             if (selectable.parent_id == -1 && selectable.isLocked) continue;
             Vector3 cardPos = new Vector3(index * unitCardWidth + GAP, 0.0f, 0.0f);
-            GameObject newCard = GameObject.Instantiate(UICommon.prefabSelectUnitCard, cardPos, Quaternion.identity) as GameObject;
+            GameObject newCard = GameObject.Instantiate(UICommon.prefabSelectUnitCard, cardPos, Quaternion.identity);
             newCard.transform.SetParent(content.transform, false);
             newCard.GetComponent<UnitCard>().Setup(selectable.id);
             uiObjects.Add(newCard);

@@ -41,7 +41,7 @@ public class PopupUpgrade : UIPopup
         for (int i = 0; i < next.Length; i++)
         {
             Vector3 pos = new Vector3((i - (next.Length - 1) * 0.5f) * width, 0, 0);
-            GameObject card = Instantiate(prefab, pos, Quaternion.identity) as GameObject;
+            GameObject card = Instantiate(prefab, pos, Quaternion.identity);
             card.transform.SetParent(content.transform, false);
             UnitCard unitCard = card.GetComponent<UnitCard>();
             unitCard.showChildNew = showChildNew;

@@ -40,7 +40,7 @@ public class SpawnManager : MonoBehaviour
         /// </summary>
         public GameObject Instantiate()
         {
-            GameObject go = (GameObject)Object.Instantiate(m_Prefab, m_Prefab.transform.position, m_Prefab.transform.rotation);
+            GameObject go = Object.Instantiate(m_Prefab, m_Prefab.transform.position, m_Prefab.transform.rotation);
             go.name = m_Prefab.name;
             return go;
         }

@@ -221,7 +221,7 @@ public class T1NetworkManager : NetworkManager
 
         Vector3 pos = GameManager.RandomPoint(Vector3.zero, 100f);
         Quaternion rotation = GameManager.RandomRotation();
-        GameObject player = (GameObject)Instantiate(playerPrefabs[0], pos, rotation);
+        GameObject player = Instantiate(playerPrefabs[0], pos, rotation);
         NetworkServer.AddPlayerForConnection(conn, player, playerControllerId);
 
         TankSetup setup = player.GetComponent<TankSetup>();
@@ -406,7 +406,7 @@ public class T1NetworkManager : NetworkManager
         var equip = equips.First();
         var canvas = GameObject.Find("UI");
         var popup = Resources.Load("Prefabs/UI/ResponsePopupEquip") as GameObject;
-        var equipPopupInstance = GameObject.Instantiate(popup, canvas.transform, false) as GameObject;
+        var equipPopupInstance = GameObject.Instantiate(popup, canvas.transform, false);
         var card = equipPopupInstance.GetComponentInChildren<EquipCard>();
         card.Setup(equip.eid, 0);
 
@@ -433,7 +433,7 @@ public class T1NetworkManager : NetworkManager
         var popup = Resources.Load("Prefabs/UI/ResponsePopupEquip") as GameObject;
         var canvas = GameObject.Find("UI");
 
-        var equipPopupInstance = GameObject.Instantiate(popup, canvas.transform, false) as GameObject;
+        var equipPopupInstance = GameObject.Instantiate(popup, canvas.transform, false);
         var card = equipPopupInstance.GetComponentInChildren<EquipCard>();
         card.Setup(eid, 0);
         return equipPopupInstance;

@@ -264,7 +264,7 @@ public partial class TankHealth : NetworkBehaviour
         {
             ItemDescription desc = drops[Random.Range (0, drops.Length)];
 
-            float angle = (float)i / (float)itemCount * 2.0f * Mathf.PI;
+            float angle = (float)i / itemCount * 2.0f * Mathf.PI;
             Vector3 pos = transform.position + 2.0f * new Vector3 (Mathf.Cos(angle), 0, Mathf.Sin(angle)) + new Vector3 (0, 2.0f, 0);
 
             SpawnManager.Pool pool = SpawnManager.instance.GetPool ("Item");

@@ -130,7 +130,7 @@ public class TankShooting : NetworkBehaviour {
 
 		NetworkWriter networkWriter = new NetworkWriter();
 		networkWriter.Write((short)0);
-		networkWriter.Write((short)(((ushort)5)));
+		networkWriter.Write((short)5);
 		networkWriter.WritePackedUInt32((uint)kCmdCmdFire);
 		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
 		networkWriter.Write(launchForce);
@@ -159,7 +159,7 @@ public class TankShooting : NetworkBehaviour {
 
 		NetworkWriter networkWriter = new NetworkWriter();
 		networkWriter.Write((short)0);
-		networkWriter.Write((short)(((ushort)2)));
+		networkWriter.Write((short)2);
 		networkWriter.WritePackedUInt32((uint)kRpcRpcFire);
 		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
 		networkWriter.Write(launchForce);

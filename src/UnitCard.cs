@@ -36,7 +36,7 @@ public class UnitCard : MonoBehaviour {
     {
 		// The view is created outside the card's hierarchy, so OnDestroy has to destroy it
 		// explicitly.
-		viewObject = GameObject.Instantiate (prefabView, transform.position, Quaternion.identity) as GameObject; 
+		viewObject = GameObject.Instantiate (prefabView, transform.position, Quaternion.identity);
 		viewObject.BroadcastMessage ("CreateView", targetImage);
     }
 
@@ -205,7 +205,7 @@ public class UnitCard : MonoBehaviour {
 			SetLabel (transform, "Kill/Value", stat.kill.ToString());
 			SetLabel (transform, "Death/Value", stat.death.ToString());
 			// With zero deaths the ratio would divide by zero, so "N/A" is shown instead.
-			string kd = stat.death == 0 ? "N/A" : string.Format ("{0:0.0}", (float)stat.kill / (float)stat.death);
+			string kd = stat.death == 0 ? "N/A" : string.Format ("{0:0.0}", (float)stat.kill / stat.death);
 			SetLabel (transform, "KD/Value", kd);
 		} else {
 			SetLabel (transform, "Kill/Value", "0");
@@ -226,7 +226,7 @@ public class UnitCard : MonoBehaviour {
 	private void SetBonusLabel(string labelName, float scoreHP, float realScoreHP) {
 		float gap = realScoreHP - scoreHP;
 		if (gap > 0)
-			SetLabel (transform, labelName, string.Format ("+{0:0.00}", (float)gap));
+			SetLabel (transform, labelName, string.Format ("+{0:0.00}", gap));
 		else
 			SetLabel (transform, labelName, string.Empty);
 	}
