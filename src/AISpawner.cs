@@ -123,8 +123,7 @@ public class AISpawner : NetworkBehaviour
                 {
                     var set = AISpawnIds[i];
                     // リストの数が確保したいAIの数より少ない場合
-                    int count = set.count;
-                    ManageTanks(count, set.tier, 0, ref set.tanks);
+                    ManageTanks(set.count, set.tier, 0, ref set.tanks);
                 }
             }
 

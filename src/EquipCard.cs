@@ -77,8 +77,8 @@ public class EquipCard : MonoBehaviour {
     public void OnClick () {
         GameObject prefab = Resources.Load("Prefabs/UI/EquipDetail") as GameObject;
         GameObject UI = GameObject.Find("UI");
-        GameObject go3 = GameObject.Instantiate(prefab, UI.transform, false);
-        PopupEquipDetail popup = go3.GetComponent<PopupEquipDetail>();
+        GameObject go = GameObject.Instantiate(prefab, UI.transform, false);
+        PopupEquipDetail popup = go.GetComponent<PopupEquipDetail>();
         popup.SetupUpgradeStyle(equipmentId, seq);
     }
 }

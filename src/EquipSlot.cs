@@ -85,10 +85,10 @@ public class EquipSlot : MonoBehaviour {
     public void OnInventoryChanged() {
         // The old state is kept so the animation and sound play only when the equipped status
         // changes.
-        bool _equipped = equipped; 
+        bool wasEquipped = equipped; 
         Refresh();
         
-        if(_equipped != equipped) {
+        if(wasEquipped != equipped) {
             Animator animator = GetComponent<Animator>();
             if(animator) animator.SetTrigger("equipped");
 
@@ -110,8 +110,7 @@ public class EquipSlot : MonoBehaviour {
         var descs = Global.desc.equip.Where(e => e.type == equipType && e.stars == promoteLevel && e.size == mySize);
         if (descs.Count() == 0) return 0;
 
-        Equipment desc = descs.First();
-        return desc.id;
+        return descs.First().id;
     }
 
     public void OnEquipButton() {

@@ -373,8 +373,7 @@ public class GameManager : NetworkBehaviour
 		NetworkCRC.RegisterBehaviour("GameManager", 0);
 	}
 	public override bool OnSerialize (NetworkWriter writer, bool forceAll) {
-		bool flag = default(bool);
-		return flag;
+		return false;
 	}
 	public override void OnDeserialize (NetworkReader reader, bool initialState) {}
 }

@@ -105,8 +105,7 @@ public class PathLine
         }
         else
         {
-            var point = line.GetPoint3D(distance);
-            return point;
+            return line.GetPoint3D(distance);
         }
     }
 

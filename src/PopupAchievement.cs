@@ -15,7 +15,7 @@ public class PopupAchievement : UIPopup
     {
         float height = prefabAchievement.GetComponent<RectTransform>().rect.height + 10;
         int count = 0;
-        float pivotX = base.GetComponent<RectTransform>().rect.width / 2 - 20;
+        float pivotX = GetComponent<RectTransform>().rect.width / 2 - 20;
 
         List<GameObject> cards = new List<GameObject>();
         foreach (AchievementDescription desc in Global.desc.achievement)
@@ -32,7 +32,7 @@ public class PopupAchievement : UIPopup
         }
 
         // Height covers the rounded-up row count. Five achievements give 3 rows.
-        content.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().rect.width, ((count + 1) / 2) * height);
+        content.GetComponent<RectTransform>().sizeDelta = new Vector2(GetComponent<RectTransform>().rect.width, ((count + 1) / 2) * height);
     }
     
     void Refresh()

@@ -95,8 +95,7 @@ public class PopupDetail : UIPopup {
             int id = IdStack.Pop();
             GameObject go = UnitCard.NewPopupDetail(id);
             
-            Animator _animator = go.GetComponent<Animator>();
-            _animator.SetTrigger("show_down");
+            go.GetComponent<Animator>().SetTrigger("show_down");
         } else {
             OnClose();
         }

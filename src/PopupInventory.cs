@@ -39,8 +39,6 @@ public class PopupInventory : UIPopup
     {
         Clear();
         GameObject prefab = Resources.Load("Prefabs/UI/EquipCard") as GameObject;
-        RectTransform prefabRect = prefab.GetComponent<RectTransform>();
-        Vector2 spacing = prefabRect.sizeDelta;
 
         // Without user data the list stays empty and the buy buttons are not refreshed.
         if (Global.userData == null) return;
@@ -50,7 +48,6 @@ public class PopupInventory : UIPopup
         // upgradable mark.
         var inventoryCountByeid = inventoried.GroupBy(e => e.eid).ToDictionary(g => g.Key, g => g.Count());
 
-        int i = 0;
         foreach (RESPONSE_EQUIPMENT e in inventoried)
         {
             GameObject newCard = GameObject.Instantiate(prefab);
@@ -66,7 +63,6 @@ public class PopupInventory : UIPopup
             }
 
             newCard.transform.SetParent(contents.transform, false);
-            i++;
         }
         RefreshBuyButtons();
 

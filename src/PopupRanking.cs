@@ -41,11 +41,9 @@ public class PopupRanking : UIPopup
     {
         Clear();
         GameObject prefab = Resources.Load("Prefabs/UI/RankingItem") as GameObject;
-        RectTransform prefabRect = prefab.GetComponent<RectTransform>();
 
         if (Global.userData == null) return;
 
-        Vector2 spacing = prefabRect.sizeDelta;
         int lastScore = -1;
         int lastRank = 0;
         int listPos = 0;

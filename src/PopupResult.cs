@@ -50,9 +50,9 @@ public class PopupResult : UIPopup
         {
             // Six slots 60 degrees apart. The bonus's index picks the angle, so a BONUS of 30
             // gives index 3 and a spin to -180 degrees.
-            int[] roullette_table = new int[] { 0, 10, 20, 30, 50, 100 };
+            int[] rouletteTable = new int[] { 0, 10, 20, 30, 50, 100 };
 
-            int fixedBonus = System.Array.FindIndex(roullette_table, i => i == result.BONUS);
+            int fixedBonus = System.Array.FindIndex(rouletteTable, i => i == result.BONUS);
 
             roulette.DoSpin(-fixedBonus * 60f);
         }

@@ -282,7 +282,7 @@ public class PopupSelect : MonoBehaviour
             UnitCard unitCard = go.GetComponent<UnitCard>();
             if (unitCard.unitId == topPopupDetailId)
             {
-                unitCard.GetComponent<UnitCard>().RefreshNewTag();
+                unitCard.RefreshNewTag();
             }
         }
     }

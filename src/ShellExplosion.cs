@@ -187,8 +187,7 @@ public class ShellExplosion : MonoBehaviour
     {
         get
         {
-            int mask = LayerMask.GetMask("Players");
-            return mask;
+            return LayerMask.GetMask("Players");
         }
     }
 

@@ -212,12 +212,11 @@ public class T1NetworkManager : NetworkManager
     public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
     {
         int temporaryPlayerId = newPlayerId;
-        string profileUrl = String.Empty;
 
         // Strips the IPv4-mapped IPv6 prefix so the log shows a plain IPv4 address.
         string online_ip = conn.address.Replace("::ffff:", String.Empty);
 
-        Debug.Log("server add player " + temporaryPlayerId + " from " + online_ip + profileUrl);
+        Debug.Log("server add player " + temporaryPlayerId + " from " + online_ip);
 
         Vector3 pos = GameManager.RandomPoint(Vector3.zero, 100f);
         Quaternion rotation = GameManager.RandomRotation();

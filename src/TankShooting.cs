@@ -177,8 +177,7 @@ public class TankShooting : NetworkBehaviour {
 		NetworkCRC.RegisterBehaviour("TankShooting", 0);
 	}
 	public override bool OnSerialize (NetworkWriter writer, bool forceAll) {
-		bool flag = default(bool);
-		return flag;
+		return false;
 	}
 	public override void OnDeserialize (NetworkReader reader, bool initialState) {}
 }

@@ -289,7 +289,7 @@ public class UnitCard : MonoBehaviour {
                 var lockDesc = desc.LockedDescriptionInTree;
                 SetLabel(lockObject.transform, "Text", lockDesc.GetLockDescriotion());
 
-                if(!!progressObject) {
+                if(progressObject) {
                     float progress = lockDesc.GetUnlockProgress();
                     // A NaN progress hides the bar instead of showing an invalid percentage.
                     if (float.IsNaN(progress)) {

@@ -9,9 +9,9 @@ public class UnitView3D : MonoBehaviour {
         // The model is placed under TankDesk instead of using the RawImage, which is hidden.
         targetImage.enabled = false;
 
-        this.targetRoot = transform.Find ("Rotater").transform;
+        this.targetRoot = transform.Find ("Rotater");
         SetScale (1);
-        transform.transform.SetParent(GameObject.Find("TankDesk").transform, false);
+        transform.SetParent(GameObject.Find("TankDesk").transform, false);
     }
 
     public void SetupView(string prefabName) {
@@ -29,6 +29,6 @@ public class UnitView3D : MonoBehaviour {
     public void SetScale(float scale) {
         // The incoming scale is a factor on modelScale, so 2.4 gives 96 at the default of 40.
         scale *= modelScale;
-        targetRoot.transform.localScale = new Vector3(scale, scale, scale);
+        targetRoot.localScale = new Vector3(scale, scale, scale);
     }
 }

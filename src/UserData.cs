@@ -35,8 +35,7 @@ public class UserData
     /// </summary>
     private int GetUnixTime(System.DateTime time)
     {
-        int timestamp = (int)(time.Subtract(new System.DateTime(1970, 1, 1))).TotalSeconds;
-        return timestamp;
+        return (int)(time.Subtract(new System.DateTime(1970, 1, 1))).TotalSeconds;
     }
 
     public void SetupInitialData()
