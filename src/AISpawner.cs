@@ -27,10 +27,10 @@ public class AISpawner : NetworkBehaviour
     }
 
     public GameObject prefabAI;
-    // 確保したい通常AIの膨列
+    // 確保したい通常AIの配列
     public List<NPC_SPAWN_SET> NPCSpawnIds;
 
-    // 確保したいAIの膨列
+    // 確保したいAIの配列
     public List<AI_SPAWN_SET> AISpawnIds;
 
     
@@ -202,7 +202,7 @@ public class AISpawner : NetworkBehaviour
 
     /// <summary>
     /// Takes the tank out of the list immediately but destroys it 6 seconds later. This keeps the
-    /// wreck and its leaderboard entry in sync, per the existing note.
+    /// wreck and its leaderboard entry in sync.
     /// </summary>
     IEnumerator RemoveTank(TankManager tank)
     {

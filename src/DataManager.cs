@@ -298,7 +298,7 @@ public class DescriptionManager : Data {
 
         // The query is lazy and runs again for every Min and Max. If every entry is an NPC, Min
         // throws on the empty sequence.
-        var array = stat.Where(x => { return !x.isNPC; });
+        var playerUnits = stat.Where(x => { return !x.isNPC; });
         
         // MinMax is a struct, so FieldInfo.SetValue on `minMax` itself would only write to a
         // temporary copy. Boxing it once lets every SetValue update the same box, which is unboxed
@@ -313,8 +313,8 @@ public class DescriptionManager : Data {
                 continue;
             }
             var value = new UnityEngine.Vector2 {
-                x = array.Min (x=> { return GetValue(x, info.Name); }),
-                y = array.Max (x=> { return GetValue(x, info.Name); })
+                x = playerUnits.Min (x=> { return GetValue(x, info.Name); }),
+                y = playerUnits.Max (x=> { return GetValue(x, info.Name); })
             };
             info.SetValue(minMaxObject, value);
         }

@@ -544,7 +544,7 @@ public partial class TankHealth : NetworkBehaviour
                 Description targetDesc = targetHealth.GetComponent<TankSetup>().desc;
                 Vector3 targetDir = target.transform.rotation * Vector3.forward;
 
-                float angle = Mathf.Acos(Vector3.Dot(targetDir, shotDirection)) * 57.2957795f;
+                float angle = Mathf.Acos(Vector3.Dot(targetDir, shotDirection)) * Mathf.Rad2Deg;
                 if (angle < 45 && !targetDesc.isNPC)
                 {
                     damage = Random.Range(desc.damage_max * 1.5f, desc.damage_max * 2f);

@@ -319,9 +319,9 @@ public class UIMainMenu : MonoBehaviour {
 
     public void OnConnectFailed(int errorCode) {
         popupConnecting.SetActive(false);
-        // Code 100 means the server is busy; the list is fetched again so the next try sees
+        // T1_BUSY means the server is busy; the list is fetched again so the next try sees
         // current servers.
-        if (errorCode == 100) {
+        if (errorCode == T1NetworkManager.T1_BUSY) {
             UICommon.ShowMessage("Server busy", null);
             StartCoroutine(QueryServer());
         } else {

@@ -235,11 +235,11 @@ public class UnitCard : MonoBehaviour {
     {
         bool isNew = false;
         // A unit counts as new when it has never been played, unlocks from another unit and is
-        // unlocked; unit 300 is excluded.
+        // unlocked; the initial unit is excluded.
         if (!Global.userData.unitStat.ContainsKey(desc.id) &&
             desc.unlock_by.Length > 0 && 
             !desc.isLocked &&
-            desc.id!=300)
+            desc.id!=PopupSelect.INITIAL_ID)
         {
             isNew = true;
         }
