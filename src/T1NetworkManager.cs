@@ -49,7 +49,7 @@ public class T1NetworkManager : NetworkManager
             string json = File.ReadAllText("./config.json");
             config = JsonConvert.DeserializeObject<ServerConfig>(json);
         }
-        catch (Exception e){}
+        catch (Exception){}
 
         // Caps a client connection at 4 attempts before the transport reports failure.
         connectionConfig.MaxConnectionAttempt = 4;
